@@ -34,7 +34,7 @@ namespace ValleTia.OnlineMonitor
         private SystemData _data;
         private RobControllerConnection _conn;
         private bool _kinematicLimitationsVisible;
-        private bool _collisionObjectsVisible = false;
+        private bool _collisionObjectsVisible = true;
         private List<CommandBarButton> buttons;
         private string _tmpDir;
         private GraphicControl _graphicControl = null;
@@ -93,6 +93,7 @@ namespace ValleTia.OnlineMonitor
             // Add kin limitations button
             int x = 20, y =  20;
             AddGraphicButton("OnlineMonitorShowKinLimitations", ref x, y, Images.Robot, true);
+            AddGraphicButton("OnlineMonitorShowCAObjects", ref x, y, Images.Robot, true);
 
             // VisualSafeMove is offered only when a safety option is installed and the command is
             // registered.

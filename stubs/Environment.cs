@@ -198,6 +198,7 @@ namespace ABB.Robotics.RobotStudio.Environment
             if (window == null)
                 return;
             _windows.Remove(window);
+            ActiveControl = null;
             _tabs.TabPages.Remove(window.Page);
             window.Page.Dispose();
         }

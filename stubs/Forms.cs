@@ -99,7 +99,7 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
 
         public Button Add(string id, int x, int y, Bitmap image)
         {
-            var button = new Button { Name = id, Text = id, AutoSize = true };
+            var button = new Button { Name = id, Text = id, Width = TextRenderer.MeasureText("[x] " + id, _control.Font).Width + 16 };
             button.Location = new Point(_buttons.Count == 0 ? x : _buttons[_buttons.Count - 1].Right + 4, y);
             button.Click += (s, e) => CommandBarButton.FromID(id)?.Execute();
             _buttons.Add(button);
@@ -189,7 +189,7 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            float y = 40;
+            float y = 50;
             foreach (string line in GetViewText())
             {
                 e.Graphics.DrawString(line, Font, Brushes.Black, 4, y);
@@ -269,7 +269,7 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
         {
             for (int i = 2; i >= 0; i--)
             {
-                _boxes[i] = new NumericTextBox { Dock = DockStyle.Top, Quantity = BuiltinQuantity.Length, LabelText = "xyz".Substring(i, 1) };
+                _boxes[i] = new NumericTextBox { Dock = DockStyle.Left, Width = 60, Quantity = BuiltinQuantity.Length, LabelText = "xyz".Substring(i, 1) };
                 _boxes[i].ValueChanged += (s, e) => ValueChanged?.Invoke(this, EventArgs.Empty);
                 Controls.Add(_boxes[i]);
             }
