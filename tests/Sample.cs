@@ -60,6 +60,7 @@ namespace Tests
             host.AddCommand("OnlineMonitorShowCAObjects", "Show collision-avoidance objects");
             host.AddCommand("OnlineMonitorRefresh", "Refresh");
             ControllerManager.AddController(new ControllerObjectReference(RobControllerConnection.Open(controllerDir)));
+            host.Show();
             host.UpdateCommands();
             return host;
         }
