@@ -9,10 +9,15 @@ using ValleTia.OnlineMonitor;
 /// The start: does the host's part and no more. It registers the add-in's commands, opens the
 /// controller folder given on the command line, adds it to the host and runs the host window.
 /// </summary>
-static class Program
+public static class Program
 {
     [STAThread]
     static void Main(string[] args)
+    {
+        Application.Run(Start(args[0]));
+    }
+
+    public static HostWindow Start(string controllerFolder)
     {
         HostWindow host = UIEnvironment.MainWindow;
         host.AddCommand("OnlineMonitor", "Online Monitor", new OnlineMonitorCmd());
@@ -20,7 +25,7 @@ static class Program
         host.AddCommand("OnlineMonitorShowKinLimitations", "Show kinematic limitations");
         host.AddCommand("OnlineMonitorShowCAObjects", "Show collision-avoidance objects");
         host.AddCommand("OnlineMonitorRefresh", "Refresh");
-        ControllerManager.AddController(new ControllerObjectReference(RobControllerConnection.Open(args[0])));
-        Application.Run(host);
+        ControllerManager.AddController(new ControllerObjectReference(RobControllerConnection.Open(controllerFolder)));
+        return host;
     }
 }

@@ -50,16 +50,10 @@ namespace Tests
 
         public static XElement Cfg(XElement root, string type, string name) => root.Element("Cfg").Elements(type).First(u => (string)u.Attribute("name") == name);
 
-        /// <summary>The host with the add-in's commands and one controller, as Program.Main joins them.</summary>
+        /// <summary>The host with the add-in's commands and one controller, joined by the example's Program, shown.</summary>
         public static HostWindow Host(string controllerDir)
         {
-            HostWindow host = UIEnvironment.MainWindow;
-            host.AddCommand("OnlineMonitor", "Online Monitor", new OnlineMonitorCmd());
-            host.AddCommand("CollisionAvoidanceHandCfg", "Collision avoidance hand configuration", new CollisionAvoidanceHandCfg());
-            host.AddCommand("OnlineMonitorShowKinLimitations", "Show kinematic limitations");
-            host.AddCommand("OnlineMonitorShowCAObjects", "Show collision-avoidance objects");
-            host.AddCommand("OnlineMonitorRefresh", "Refresh");
-            ControllerManager.AddController(new ControllerObjectReference(RobControllerConnection.Open(controllerDir)));
+            HostWindow host = Program.Start(controllerDir);
             host.Show();
             host.UpdateCommands();
             return host;
