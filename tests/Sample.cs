@@ -4,9 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using ABB.Robotics.RobotStudio.Controllers;
 using ABB.Robotics.RobotStudio.Environment;
-using RobotStudio.Services.RobApi;
 using ValleTia.OnlineMonitor;
 using Xunit;
 
