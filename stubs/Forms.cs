@@ -167,11 +167,8 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
         public string[] GetViewText()
         {
             var lines = new List<string>();
-            IEnumerable<GraphicComponent> components = (RootObject as IHasGraphicComponents)?.GraphicComponents ?? Enumerable.Empty<GraphicComponent>();
-            if (RootObject is GraphicComponent root && !(RootObject is IHasGraphicComponents))
-                components = new[] { root };
-            if (RootObject is Mechanism rootMech)
-                components = new[] { rootMech };
+            IEnumerable<GraphicComponent> components = RootObject is Mechanism rootMech ? new[] { rootMech }
+                : (RootObject as IHasGraphicComponents)?.GraphicComponents ?? Enumerable.Empty<GraphicComponent>();
             foreach (Mechanism mech in components.OfType<Mechanism>())
             {
                 JointType[] types = mech.GetJointTypes();

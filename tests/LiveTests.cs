@@ -53,15 +53,8 @@ namespace Tests
             }
         }
 
-        private static TemporaryGraphicLine[] Cones(OnlineMonitorCtrl monitor) =>
-            monitor.GraphicControl.TemporaryGraphics.Items.Where(g => g.Kind == "Cone").Select(g => new TemporaryGraphicLine(g)).ToArray();
-
-        private class TemporaryGraphicLine
-        {
-            public TemporaryGraphicLine(ABB.Robotics.RobotStudio.Stations.Forms.TemporaryGraphic g) { Graphic = g; Text = g.ToString(); }
-            public ABB.Robotics.RobotStudio.Stations.Forms.TemporaryGraphic Graphic;
-            public string Text;
-        }
+        private static ABB.Robotics.RobotStudio.Stations.Forms.TemporaryGraphic[] Cones(OnlineMonitorCtrl monitor) =>
+            monitor.GraphicControl.TemporaryGraphics.Items.Where(g => g.Kind == "Cone").ToArray();
 
         [Fact]
         public void Tool_IsDrawnAlongTheToolFrame_MovedAndRedrawnOnChange()
@@ -72,16 +65,16 @@ namespace Tests
                 OnlineMonitorCtrl monitor = Sample.OpenMonitor(host);
                 monitor.RefreshAsync().Wait();
                 var first = Cones(monitor).Single();
-                Assert.Equal("Cone at (2.21, -1, 1.62) axis (1, 0, 0) radius 0.01 height 0.15 Azure", first.Text);
+                Assert.Equal("Cone at (2.21, -1, 1.62) axis (1, 0, 0) radius 0.01 height 0.15 Azure", first.ToString());
 
                 Sample.Edit(dir, r => Sample.Unit(r, "ROB_1").SetAttributeValue("pose", "2.36 -1 1.72 0.7071 0 0.7071 0"));
                 monitor.RefreshAsync().Wait();
-                Assert.Same(first.Graphic, Cones(monitor).Single().Graphic);
-                Assert.Equal(new Vector3(2.21, -1, 1.72), first.Graphic.Matrix.Translation);
+                Assert.Same(first, Cones(monitor).Single());
+                Assert.Equal(new Vector3(2.21, -1, 1.72), first.Matrix.Translation);
 
                 Sample.Edit(dir, r => r.Element("Data").Value = "[TRUE,[[0,0,200],[1,0,0,0]],[1,[0,0,50],[1,0,0,0],0,0,0]]");
                 monitor.RefreshAsync().Wait();
-                Assert.Equal("Cone at (2.16, -1, 1.72) axis (1, 0, 0) radius 0.01 height 0.2 Azure", Cones(monitor).Single().Text);
+                Assert.Equal("Cone at (2.16, -1, 1.72) axis (1, 0, 0) radius 0.01 height 0.2 Azure", Cones(monitor).Single().ToString());
             }
         }
 
