@@ -1,15 +1,17 @@
 // Stand-in for the host program's shell: the main window (a toolbar button per registered add-in
 // command, enabled per its handler, a Connect/Disconnect toggle and a tab per document window),
 // the command registry and command handler bases, the controller list, and the host's dialog
-// box, progress pane and folders.
+// box, progress pane, folders and mechanism builder dialog.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using ABB.Robotics.RobotStudio.Controllers;
 using ABB.Robotics.RobotStudio.Diagnostics;
 using RobotStudio.Services.RobApi;
@@ -198,7 +200,8 @@ namespace ABB.Robotics.RobotStudio.Environment
             if (window == null)
                 return;
             _windows.Remove(window);
-            ActiveControl = null;
+            // Under Mono, removing a page that holds the focus selects a control in the emptied tabs.
+            ActiveControl = _tabs;
             _tabs.TabPages.Remove(window.Page);
             window.Page.Dispose();
         }
@@ -395,18 +398,52 @@ namespace ValleTia.GUISupport
 namespace ValleTia.Controller
 {
     using ABB.Robotics.RobotStudio.Stations;
+    using ValleTia.GUISupport;
 
-    /// <summary>Plain stand-in for the host's dialog that builds a mechanism: it builds none.</summary>
+    /// <summary>
+    /// Plain stand-in for the host's dialog that builds a linear-axis 6620LX robot: it shows its
+    /// arguments with OK and Cancel, and builds the mechanism from its library file with the
+    /// first axis limited to the given bounds.
+    /// </summary>
     public class BuildMechanismDialog : Form
     {
+        private readonly double _min, _max;
+        private Mechanism _mechanism;
+
         public BuildMechanismDialog(string robotType, double min, double max, bool localBase, string mechUnit, RsIrc5Controller controller)
         {
-            Text = "Build mechanism " + robotType + " (" + mechUnit + ")";
+            _min = min;
+            _max = max;
+            Name = "BuildMechanismDialog";
+            Text = "Build mechanism";
+            Size = new Size(400, 200);
+            var ok = new Button { Text = "OK", Name = "OK", DialogResult = DialogResult.OK };
+            var cancel = new Button { Text = "Cancel", Name = "Cancel", DialogResult = DialogResult.Cancel };
+            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, Height = 34 };
+            buttons.Controls.AddRange(new Control[] { cancel, ok });
+            Controls.Add(new Label
+            {
+                Dock = DockStyle.Fill,
+                Text = string.Format(CultureInfo.InvariantCulture, "Robot type: {0}\nMechanical unit: {1}\nFirst axis: {2} m to {3} m\nLocal base: {4}", robotType, mechUnit, min, max, localBase),
+            });
+            Controls.Add(buttons);
+            AcceptButton = ok;
+            CancelButton = cancel;
         }
 
-        public Task Execute(Station stn) => Task.FromResult(0);
+        /// <summary>Builds the mechanism and adds it to the station, as a library is loaded.</summary>
+        public Task Execute(Station stn)
+        {
+            XElement root = XDocument.Load(Path.Combine(AppConfiguration.ABBLibraryDirectory, "IRB6620LX", "IRB6620LX_150_190.rslib")).Root;
+            XElement rail = root.Element("Joint");
+            rail.SetAttributeValue("min", _min);
+            rail.SetAttributeValue("max", _max);
+            _mechanism = Mechanism.FromXml(root);
+            stn.GraphicComponents.Add(_mechanism);
+            return Task.FromResult(0);
+        }
 
-        public Mechanism GetMechanism() => null;
+        public Mechanism GetMechanism() => _mechanism;
     }
 }
 

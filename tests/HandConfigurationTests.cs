@@ -45,12 +45,15 @@ namespace Tests
             {
                 Assert.True(host.GetButton("CollisionAvoidanceHandCfg").Enabled);
                 string caption = null;
+                string[] preview = null;
                 host.BeginInvoke(new MethodInvoker(() =>
                 {
                     Form dialog = Application.OpenForms["DialogBox"];
                     var page = dialog.Controls.OfType<CAHandCfg>().Single();
                     caption = dialog.Text;
                     Fingers(page, true, true);
+                    Sample.Call(typeof(CAHandCfg), "timer1_Tick", page, null, EventArgs.Empty);
+                    preview = Field<GraphicControl>(page, "_gc").GetViewText();
                     Field<RadioButton>(page, "radioButtonUserDefined").Checked = true;
                     Field<NumericTextBox>(page, "numericTextBoxL").Value = 0.08;
                     dialog.Controls.OfType<FlowLayoutPanel>().Single().Controls["Apply"].Select();
@@ -60,6 +63,8 @@ namespace Tests
                 host.GetButton("CollisionAvoidanceHandCfg").PerformClick();
 
                 Assert.Equal("Collision avoidance: dualarm", caption);
+                Assert.StartsWith("Mechanism ABB_Smart_Gripper_Servo_Fingers", preview[0]);
+                Assert.StartsWith("Mesh at (-0.036, -0.01, 0.091)", preview[1]);
                 XElement obj = Config(dir).Root.Element(Ns + "Object");
                 Assert.Equal("ROB_L_Fingers", (string)obj.Attribute("name"));
                 string hull = File.ReadAllText(Path.Combine(dir, "HOME", "CA", "ROB_L_Fingers.xml"));

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using ABB.Robotics.Math;
+using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using ValleTia.OnlineMonitor;
@@ -117,6 +118,26 @@ namespace Tests
         }
 
         [Fact]
+        public void UpdateRateOption_SetsTheTimer_WithA50msMinimum()
+        {
+            using (var host = Sample.Host(Sample.Copy("track")))
+            {
+                var timer = Sample.Get<Timer>(Sample.OpenMonitor(host), "timerUpdate");
+                try
+                {
+                    Options.SetValue("RobotStudioOnline", "OnlineMonitor.UpdateRate", 0.2);
+                    Assert.Equal(200, timer.Interval);
+                    Options.SetValue("RobotStudioOnline", "OnlineMonitor.UpdateRate", 0.02);
+                    Assert.Equal(50, timer.Interval);
+                }
+                finally
+                {
+                    Options.SetValue("RobotStudioOnline", "OnlineMonitor.UpdateRate", 0.5);
+                }
+            }
+        }
+
+        [Fact]
         public void Disconnect_StopsPolling_AndConnectRestartsIt()
         {
             using (var host = Sample.Host(Sample.Copy("track")))
@@ -168,12 +189,14 @@ namespace Tests
                     monitor.TryGetMechanism("ROB_1", out Mechanism robot);
                     var station = (Station)monitor.GraphicControl.RootObject;
 
+                    host.ActiveControl = monitor.GraphicControl.Controls.OfType<Button>().First();
                     host.CloseWindow(host.Windows.Single());
                     Assert.Same(monitor, closed);
                     Assert.False(monitor.IsLoaded);
                     Assert.Empty(monitor.GraphicControl.TemporaryGraphics.Items);
                     Assert.Empty(station.GraphicComponents);
                     Assert.Empty(host.Windows);
+                    Assert.NotSame(monitor, Sample.OpenMonitor(host));
                 }
             }
             finally

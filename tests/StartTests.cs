@@ -1,6 +1,8 @@
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using ABB.Robotics.Math;
+using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.Services.RobApi;
 using ValleTia.OnlineMonitor;
@@ -30,6 +32,40 @@ namespace Tests
                 string[] view = Sample.View(monitor);
                 Assert.Contains(view, l => l.StartsWith("Mechanism IRB1600_6_120_02 at (0, 0, 0.5)"));
                 Assert.Equal(4, view.Count(l => l.StartsWith("Box")));
+            }
+        }
+
+        /// <summary>Opens the monitor, answering the host's mechanism builder dialog with OK or Cancel.</summary>
+        private static OnlineMonitorCtrl OpenAnswering(HostWindow host, bool ok)
+        {
+            host.BeginInvoke(new MethodInvoker(() =>
+            {
+                Form dialog = Application.OpenForms["BuildMechanismDialog"];
+                (ok ? dialog.AcceptButton : dialog.CancelButton).PerformClick();
+            }));
+            return Sample.OpenMonitor(host);
+        }
+
+        [Fact]
+        public void LinearAxisRobot_IsBuiltThroughTheHostDialog_OrSkippedWhenCancelled()
+        {
+            string dir = Sample.Copy("linear");
+            using (var host = Sample.Host(dir))
+            {
+                OnlineMonitorCtrl monitor = OpenAnswering(host, true);
+                Assert.True(monitor.TryGetMechanism("ROB_1", out Mechanism robot));
+                Assert.Equal(JointType.Linear, robot.GetJointTypes()[0]);
+                robot.GetJointLimits(out double[] lower, out double[] upper);
+                Assert.Equal(new[] { 0.0, 4.0 }, new[] { lower[0], upper[0] });
+                Sample.Edit(dir, r => Sample.Unit(r, "ROB_1").SetAttributeValue("robax", "2500 10 0 0 30 0"));
+                monitor.RefreshAsync().Wait();
+                Assert.Equal(2.5, robot.GetJointValues()[0], 5);
+                Assert.Equal(Globals.DegToRad(10), robot.GetJointValues()[1], 5);
+
+                host.CloseWindow(host.Windows.Single());
+                string log = Sample.Log(() => monitor = OpenAnswering(host, false));
+                Assert.Contains("[Error] Collision Avoidance library is not available", log);
+                Assert.False(monitor.TryGetMechanism("ROB_1", out _));
             }
         }
 
