@@ -93,26 +93,26 @@ namespace ValleTia.OnlineMonitor
                     bool flag2 = false;
                     // The margin moves the limit inward whatever its sign; for example a low limit
                     // of -3.0 with margin 0.2 warns below -2.8, and a low limit of 0.5 warns below
-                    // 0.3.
-                    if (jointValues[index] < lowLimit[index] + (lowLimit[index] < 0.0 ? num1 : -num1))
+                    // 0.7.
+                    if (jointValues[index] < lowLimit[index] + num1)
                     {
                         flag1 = true;
                         num3 = lowLimit[index];
                     }
-                    if (jointValues[index] > highLimit[index] - (highLimit[index] > 0.0 ? num1 : -num1))
+                    if (jointValues[index] > highLimit[index] - num1)
                     {
                         flag1 = true;
                         num3 = highLimit[index];
                     }
                     // Error checks come after warning checks and clear the warning flag, so a
                     // joint inside the error margin is drawn red rather than yellow.
-                    if (jointValues[index] < lowLimit[index] + (lowLimit[index] < 0.0 ? num2 : -num2))
+                    if (jointValues[index] < lowLimit[index] + num2)
                     {
                         flag2 = true;
                         flag1 = false;
                         num3 = lowLimit[index];
                     }
-                    if (jointValues[index] > highLimit[index] - (highLimit[index] > 0.0 ? num2 : -num2))
+                    if (jointValues[index] > highLimit[index] - num2)
                     {
                         flag2 = true;
                         flag1 = false;

@@ -370,7 +370,7 @@ namespace ValleTia.OnlineMonitor
                 string checkEntirePart = face.GetAttribute("vertices");
                 if (checkEntirePart != null)
                 {
-                  string[] tok = checkEntirePart.Split(' ');
+                  string[] tok = checkEntirePart.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                   foreach (string indexSti in tok)
                   {
                     // The indices refer to positions in this hull's own vertex list, counted from
@@ -605,7 +605,7 @@ namespace ValleTia.OnlineMonitor
 
       set
       {
-        // Only the element is changed here, and the cached value is left as it is.
+        this._attached = value;
         XmlElement xel = this.Element.SelectSingleNode("ns:Attachment", _nsm) as XmlElement;
         if (value)
         {
@@ -684,7 +684,11 @@ namespace ValleTia.OnlineMonitor
           XmlElement el = this.Element.SelectSingleNode("ns:Attachment", _nsm) as XmlElement;
           if (el != null)
           {
-            this._attachFrame = XmlConvert.ToInt32(el.GetAttribute("frameNumber"));
+            // A missing frameNumber attribute leaves frame 0.
+            if (el.HasAttribute("frameNumber"))
+            {
+              this._attachFrame = XmlConvert.ToInt32(el.GetAttribute("frameNumber"));
+            }
           }
           else
           {

@@ -709,9 +709,8 @@ namespace ValleTia.OnlineMonitor
             }
 
             // Tracks are loaded only after all robots, because only a robot's BaseFrameMovedBy
-            // names the track that carries it. Dictionary.Add throws if the same track name is
-            // added twice.
-            foreach (string trackName in tracks)
+            // names the track that carries it. A track that carries several robots is loaded once.
+            foreach (string trackName in tracks.Distinct())
             {
                 var track = await TrackMechanismInfo.LoadTrack(conn, _graphicControl, trackName);
                 if (track != null)
@@ -994,14 +993,16 @@ namespace ValleTia.OnlineMonitor
                     if (rmi.Tooldata != null)
                     {
                         Matrix4 toolMatrix = RapidExpressionHelper.ToolDataDeclToMatrix(rmi.Tooldata);
-                        Matrix4 toolPose = Helper.GetToolMatrix(rmi.Mechanism, toolMatrix);
+                        var toolPose = Helper.GetToolMatrix(rmi.Mechanism, toolMatrix);
+                        if (toolPose == null)
+                            continue;
                         // The cone is recreated lazily after a tool change deleted it in the
                         // signal loop.
                         if (rmi.Tool == null)
                         {
-                            rmi.Tool = _graphicControl.TemporaryGraphics.DrawCone(toolPose, 0.01, toolMatrix.Translation.Length(), System.Drawing.Color.Azure);
+                            rmi.Tool = _graphicControl.TemporaryGraphics.DrawCone((Matrix4)toolPose, 0.01, toolMatrix.Translation.Length(), System.Drawing.Color.Azure);
                         }
-                        rmi.Tool.Matrix = toolPose;
+                        rmi.Tool.Matrix = (Matrix4)toolPose;
                     }
                 }
             }

@@ -156,14 +156,15 @@ namespace ValleTia.OnlineMonitor
                 if (toolData == null)
                 {
                     toolData = new RsToolData();
-                    toolData.Name = "tool_" + (toolDataDeclarations.Count() + 1);
+                    toolData.Name = "tool_" + ((toolDataDeclarations == null ? 0 : toolDataDeclarations.Count()) + 1);
                     toolData.SetInitialExpression(tooldata);
                     Mechanism.Task.DataDeclarations.Add(toolData);
                 }
                 Mechanism.Task.ActiveTool = toolData;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ApplicationLogger.LogException(e);
             }
         }
 
@@ -219,11 +220,13 @@ namespace ValleTia.OnlineMonitor
                 // with the precision argument 5.
                 var local_base = Globals.AlmostEquals(gravityAlpha, Math.PI, 5);
 
-                var dlg = new BuildMechanismDialog(robot_type, min, max, local_base, mu, (RsIrc5Controller)null);
-                if (dlg.ShowDialog(UIEnvironment.MainWindow) == DialogResult.OK)
+                using (var dlg = new BuildMechanismDialog(robot_type, min, max, local_base, mu, (RsIrc5Controller)null))
                 {
-                    await dlg.Execute(stn);
-                    return dlg.GetMechanism();
+                    if (dlg.ShowDialog(UIEnvironment.MainWindow) == DialogResult.OK)
+                    {
+                        await dlg.Execute(stn);
+                        return dlg.GetMechanism();
+                    }
                 }
             }
             else

@@ -32,8 +32,8 @@ namespace ValleTia.OnlineMonitor
         public override bool Equals(object obj)
         {
             // Equality is node identity, so two wrappers are equal only when they wrap the same
-            // XmlNode; comparing with null or a non-wrapper throws.
-            return _node.Equals((obj as WrapperBase)._node);
+            // XmlNode; comparing with null or a non-wrapper gives false.
+            return obj is WrapperBase && _node.Equals(((WrapperBase)obj)._node);
         }
 
         public override int GetHashCode()
@@ -264,11 +264,14 @@ namespace ValleTia.OnlineMonitor
         /// <summary>
         /// Gets tool matrix from station. Used for stand-alone robot simulations only.
         /// </summary>
-        internal static ABB.Robotics.Math.Matrix4 GetToolMatrix(ABB.Robotics.RobotStudio.Stations.Mechanism mech, ABB.Robotics.Math.Matrix4 tcp)
+        internal static ABB.Robotics.Math.Matrix4? GetToolMatrix(ABB.Robotics.RobotStudio.Stations.Mechanism mech, ABB.Robotics.Math.Matrix4 tcp)
         {
             // Only the first flange is used, and the mechanism must have one or indexing throws.
             ABB.Robotics.Math.Matrix4 wp = mech.GetFlanges()[0].GlobalMatrix;
             ABB.Robotics.Math.Vector3 z = wp.MultiplyPoint(tcp.Translation) - wp.Translation;
+            // As in the overload above, a TCP at the flange has no tool direction and gives null.
+            if (z.SquareLength() == 0)
+                return null;
             z.Normalize();
             ABB.Robotics.Math.Vector3 y = z.Cross(new ABB.Robotics.Math.Vector3(wp.x.x, wp.x.y, wp.x.z));
             if (y == ABB.Robotics.Math.Vector3.ZeroVector)

@@ -83,6 +83,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ObjectData_AttachmentFollowsItsElement_AndEqualsIsNodeIdentity()
+        {
+            ObjectData attached = Object("<Object><Attachment mechUnit='ROB_1' /></Object>");
+            Assert.Equal(0, attached.AttachFrame);
+            Assert.True(attached.Attached);
+            attached.Attached = false;
+            Assert.False(attached.Attached);
+
+            Assert.True(attached.Equals(new ObjectData(attached.Element, null)));
+            Assert.False(attached.Equals(null));
+            Assert.False(attached.Equals("ROB_1"));
+        }
+
+        [Fact]
         public void HullFile_FacesAreClosedWithMinusOne()
         {
             ObjectData fence = Object("<Object name='Fence'><Geometry file='Fence.xml' /></Object>");

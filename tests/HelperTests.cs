@@ -30,6 +30,17 @@ namespace Tests
         }
 
         [Fact]
+        public void GetToolMatrix_OfAStationMechanism_PointsZToTheTcp_AndIsNullForATcpAtTheFlange()
+        {
+            string file = System.IO.Path.Combine(ValleTia.GUISupport.AppConfiguration.ABBLibraryDirectory, "IRB1600", "IRB1600_6_120_01.rslib");
+            var mech = (ABB.Robotics.RobotStudio.Stations.Mechanism)ABB.Robotics.RobotStudio.Stations.GraphicComponentLibrary.Load(file, true).RootComponent;
+            Matrix4 flange = mech.GetFlanges()[0].GlobalMatrix;
+            Matrix4 tool = (Matrix4)Helper.GetToolMatrix(mech, new Matrix4(new Vector3(0, 0, 0.15), new Vector3(0, 0, 0)));
+            Assert.True(tool.AlmostEquals(flange));
+            Assert.Null(Helper.GetToolMatrix(mech, Matrix4.Identity));
+        }
+
+        [Fact]
         public void ParseDoubleArray_SkipsRepeatedSpaces()
         {
             Assert.Equal(new[] { 2.0, -4.0, 0.5 }, Helper.ParseDoubleArray("  1   -2 0.25 ", 2));

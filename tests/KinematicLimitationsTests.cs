@@ -78,6 +78,15 @@ namespace Tests
                 Assert.Equal("none", Highlight(view, robot, "Link4"));
                 Assert.Equal(new[] { "\"J1=-178.00 deg (limit: -180.00)\"", "\"J2=130.00 deg (limit: 136.00)\"", "\"J3=-227.00 deg (limit: -235.00)\"", "\"J6=399.00 deg (limit: 400.00)\"" }, labels);
             }
+            using (var view = new GraphicControl())
+            {
+                // A positive low limit and a negative high limit: the margins still lie inside the range.
+                string joints = SixAxes.Replace("min='-200' max='200'", "min='10' max='200'").Replace("min='-115' max='115'", "min='-115' max='-10'");
+                RobotMechanismInfo robot = Robot("IRB1600", joints, 0, 0, 0, 17, -13, 0);
+                Assert.Equal(new[] { "\"J4=17.00 deg (limit: 10.00)\"", "\"J5=-13.00 deg (limit: -10.00)\"" }, Show(view, robot));
+                Assert.Equal("Yellow", Highlight(view, robot, "Link4"));
+                Assert.Equal("Red", Highlight(view, robot, "Link5"));
+            }
         }
 
         [Fact]
