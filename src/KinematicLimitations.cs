@@ -57,13 +57,13 @@ namespace ValleTia.OnlineMonitor
         {
             if (mech == null)
                 return;
-            foreach (ABB.Robotics.RobotStudio.Stations.GraphicComponent graphicComponent in mech.GraphicComponents)
-                this.UpdateHighlight((ABB.Robotics.RobotStudio.ProjectObject)graphicComponent, false, new Color?());
+            foreach (GraphicComponent graphicComponent in mech.GraphicComponents)
+                this.UpdateHighlight(graphicComponent, false, null);
         }
 
-        private void UpdateHighlight(ABB.Robotics.RobotStudio.ProjectObject obj, bool select, Color? clr)
+        private void UpdateHighlight(ProjectObject obj, bool select, Color? clr)
         {
-            if (!(obj is RobotStudio.API.Internal.IGfxObject gfxObject))
+            if (!(obj is IGfxObject gfxObject))
                 return;
             // Highlights are added or removed only in the current view of this graphic control.
             int viewId = this._graphicControl.GetView().ViewID;
@@ -79,71 +79,71 @@ namespace ValleTia.OnlineMonitor
             {
                 JointType[] jointTypes = robotMechanism.Mechanism.GetJointTypes();
                 double[] jointValues = robotMechanism.Mechanism.GetJointValues();
-                double[] lowLimit = new double[jointValues.Length];
-                double[] highLimit = new double[jointValues.Length];
+                double[] lowLimit;
+                double[] highLimit;
                 robotMechanism.Mechanism.GetJointLimits(out lowLimit, out highLimit);
                 for (int index = 0; index < jointValues.Length; ++index)
                 {
                     // Warning and error margins come from options, with separate values for
                     // revolute and prismatic joints.
-                    double num1 = jointTypes[index] == JointType.Revolute ? Convert.ToDouble(Options.GetValue("RobotStudioOnline", "OnlineMonitor.WarningLimitRevolute")) : Convert.ToDouble(Options.GetValue("RobotStudioOnline", "OnlineMonitor.WarningLimitPrismatic"));
-                    double num2 = jointTypes[index] == JointType.Revolute ? Convert.ToDouble(Options.GetValue("RobotStudioOnline", "OnlineMonitor.ErrorLimitRevoltue")) : Convert.ToDouble(Options.GetValue("RobotStudioOnline", "OnlineMonitor.ErrorLimitPrismatic"));
-                    double num3 = -1.0;
-                    bool flag1 = false;
-                    bool flag2 = false;
+                    double warningLimit = jointTypes[index] == JointType.Revolute ? Convert.ToDouble(Options.GetValue("RobotStudioOnline", "OnlineMonitor.WarningLimitRevolute")) : Convert.ToDouble(Options.GetValue("RobotStudioOnline", "OnlineMonitor.WarningLimitPrismatic"));
+                    double errorLimit = jointTypes[index] == JointType.Revolute ? Convert.ToDouble(Options.GetValue("RobotStudioOnline", "OnlineMonitor.ErrorLimitRevoltue")) : Convert.ToDouble(Options.GetValue("RobotStudioOnline", "OnlineMonitor.ErrorLimitPrismatic"));
+                    double limit = -1.0;
+                    bool warning = false;
+                    bool error = false;
                     // The margin moves the limit inward whatever its sign; for example a low limit
                     // of -3.0 with margin 0.2 warns below -2.8, and a low limit of 0.5 warns below
                     // 0.7.
-                    if (jointValues[index] < lowLimit[index] + num1)
+                    if (jointValues[index] < lowLimit[index] + warningLimit)
                     {
-                        flag1 = true;
-                        num3 = lowLimit[index];
+                        warning = true;
+                        limit = lowLimit[index];
                     }
-                    if (jointValues[index] > highLimit[index] - num1)
+                    if (jointValues[index] > highLimit[index] - warningLimit)
                     {
-                        flag1 = true;
-                        num3 = highLimit[index];
+                        warning = true;
+                        limit = highLimit[index];
                     }
                     // Error checks come after warning checks and clear the warning flag, so a
                     // joint inside the error margin is drawn red rather than yellow.
-                    if (jointValues[index] < lowLimit[index] + num2)
+                    if (jointValues[index] < lowLimit[index] + errorLimit)
                     {
-                        flag2 = true;
-                        flag1 = false;
-                        num3 = lowLimit[index];
+                        error = true;
+                        warning = false;
+                        limit = lowLimit[index];
                     }
-                    if (jointValues[index] > highLimit[index] - num2)
+                    if (jointValues[index] > highLimit[index] - errorLimit)
                     {
-                        flag2 = true;
-                        flag1 = false;
-                        num3 = highLimit[index];
+                        error = true;
+                        warning = false;
+                        limit = highLimit[index];
                     }
-                    if (flag1 | flag2)
+                    if (warning | error)
                     {
                         // The link moved by joint index is looked up at index + 1.
                         int linkIndex = index + 1;
-                        ABB.Robotics.RobotStudio.Stations.GraphicComponent parentLink;
+                        GraphicComponent parentLink;
                         robotMechanism.Mechanism.GetParentLink(linkIndex, out parentLink);
                         if (parentLink != null)
-                            this.UpdateHighlight((ABB.Robotics.RobotStudio.ProjectObject)parentLink, true, new Color?(flag1 ? Color.Yellow : Color.Red));
-                        Matrix4 matrix4_1 = robotMechanism.Mechanism.Transform.GlobalMatrix;
-                        Matrix4 joint;
-                        if (MechanismHelper.GetJointTransform(robotMechanism.Mechanism, index, true, out joint))
+                            this.UpdateHighlight(parentLink, true, warning ? Color.Yellow : Color.Red);
+                        Matrix4 globalMatrix = robotMechanism.Mechanism.Transform.GlobalMatrix;
+                        Matrix4 jointTransform;
+                        if (MechanismHelper.GetJointTransform(robotMechanism.Mechanism, index, true, out jointTransform))
                         {
-                            Vector3 from = (matrix4_1 * joint).Translation;
+                            Vector3 from = (globalMatrix * jointTransform).Translation;
                             // The label offset grows with the joint number so labels of
                             // neighbouring joints do not overlap; joint 3 is offset 0.1 in both X
                             // and Z.
-                            Vector3 to = from.Add(new Vector3((double)(1 + index) * 0.1 / 3.0, 0.0, (double)(1 + index) * 0.1 / 3.0));
+                            Vector3 to = from.Add(new Vector3((1 + index) * 0.1 / 3.0, 0.0, (1 + index) * 0.1 / 3.0));
                             // Values are stored in SI units and converted to the active display
                             // unit, angle or length, for the label.
                             MeasuringUnit measuringUnit = jointTypes[index] == JointType.Revolute ? Angle.ActiveMeasuringUnit : Length.ActiveMeasuringUnit;
-                            TemporaryGraphic tempgraf1 = this._graphicControl.TemporaryGraphics.DrawLine(from, to, 1.0, Color.White);
-                            tempgraf1.Topmost = true;
-                            this._listTempGraphics.Add(tempgraf1);
-                            TemporaryGraphic tempgraf2 = this._graphicControl.TemporaryGraphics.DrawText(to, string.Format("J{0}={1} {2} (limit: {3})", (object)(1 + index), (object)measuringUnit.ConvertFromSIToDisplayString(jointValues[index]), (object)measuringUnit.DisplayName, (object)measuringUnit.ConvertFromSIToDisplayString(num3)));
-                            tempgraf2.Topmost = true;
-                            this._listTempGraphics.Add(tempgraf2);
+                            TemporaryGraphic line = this._graphicControl.TemporaryGraphics.DrawLine(from, to, 1.0, Color.White);
+                            line.Topmost = true;
+                            this._listTempGraphics.Add(line);
+                            TemporaryGraphic label = this._graphicControl.TemporaryGraphics.DrawText(to, string.Format("J{0}={1} {2} (limit: {3})", 1 + index, measuringUnit.ConvertFromSIToDisplayString(jointValues[index]), measuringUnit.DisplayName, measuringUnit.ConvertFromSIToDisplayString(limit)));
+                            label.Topmost = true;
+                            this._listTempGraphics.Add(label);
                         }
                     }
                 }
@@ -152,22 +152,21 @@ namespace ValleTia.OnlineMonitor
 
         private void ShowSingularities()
         {
-            double num1 = Convert.ToDouble(Options.GetValue("RobotStudioOnline", "OnlineMonitor.WarningSingularityAxisFive"));
+            double singularityLimit = Convert.ToDouble(Options.GetValue("RobotStudioOnline", "OnlineMonitor.WarningSingularityAxisFive"));
             foreach (RobotMechanismInfo robotMechanism in this.RobotMechanisms)
             {
-                robotMechanism.Mechanism.GetJointTypes();
                 double[] jointValues = robotMechanism.Mechanism.GetJointValues();
                 // Only six-axis mechanisms are checked, excluding models named 7AXIS_NON_SP_WRIST
                 // or ESMERALDA; a wrist singularity is flagged when joint 5 lies within the
                 // configured angle of zero.
-                if (jointValues.Length == 6 && !robotMechanism.Mechanism.ModelName.Contains("7AXIS_NON_SP_WRIST") && (!robotMechanism.Mechanism.ModelName.Contains("ESMERALDA") && jointValues.Length >= 5) && Math.Abs(jointValues[4]) <= num1)
+                if (jointValues.Length == 6 && !robotMechanism.Mechanism.ModelName.Contains("7AXIS_NON_SP_WRIST") && !robotMechanism.Mechanism.ModelName.Contains("ESMERALDA") && Math.Abs(jointValues[4]) <= singularityLimit)
                 {
                     int jointIndex = 4;
-                    Matrix4 matrix4_1 = robotMechanism.Mechanism.Transform.GlobalMatrix;
-                    Matrix4 matrix4_2;
-                    if (MechanismHelper.GetJointTransform(robotMechanism.Mechanism, jointIndex, true, out matrix4_2))
+                    Matrix4 globalMatrix = robotMechanism.Mechanism.Transform.GlobalMatrix;
+                    Matrix4 jointTransform;
+                    if (MechanismHelper.GetJointTransform(robotMechanism.Mechanism, jointIndex, true, out jointTransform))
                     {
-                        Vector3 translation = (matrix4_1 * matrix4_2).Translation;
+                        Vector3 translation = (globalMatrix * jointTransform).Translation;
                         TemporaryGraphic tempGraphic = this._graphicControl.TemporaryGraphics.DrawText(translation, Resource.WristSingularity);
                         tempGraphic.Topmost = true;
                         this._listTempGraphics.Add(tempGraphic);
@@ -193,20 +192,20 @@ namespace ValleTia.OnlineMonitor
                 return;
             if (!this.OnlineGetArmPlaneInfo(info, out Matrix4 refmat, out Matrix4 armmat, out double armangle, out double length, out int status))
                 return;
-            Matrix4 globalMatrix = info.Mechanism.GetFlanges()[0].GlobalMatrix;
+            Matrix4 flangeMatrix = info.Mechanism.GetFlanges()[0].GlobalMatrix;
             // A negative status from the arm angle calculation turns both planes red; alpha 100
             // keeps them translucent.
             Color color = Color.FromArgb(100, status >= 0 ? Color.White : Color.Red);
-            TemporaryGraphic tempgraf1 = this._graphicControl.TemporaryGraphics.DrawSurfaceRectangle(refmat, length, 0.35, color);
-            this._listTempGraphics.Add(tempgraf1);
-            TemporaryGraphic tempgraf2 = this._graphicControl.TemporaryGraphics.DrawSurfaceRectangle(armmat, length, 0.35, color);
-            this._listTempGraphics.Add(tempgraf2);
+            TemporaryGraphic refPlane = this._graphicControl.TemporaryGraphics.DrawSurfaceRectangle(refmat, length, 0.35, color);
+            this._listTempGraphics.Add(refPlane);
+            TemporaryGraphic armPlane = this._graphicControl.TemporaryGraphics.DrawSurfaceRectangle(armmat, length, 0.35, color);
+            this._listTempGraphics.Add(armPlane);
             string text = Math.Round(Globals.RadToDeg(armangle), 1).ToString();
             // The angle label is placed halfway between the plane origin and the first flange.
-            refmat.Translate((globalMatrix.Translation - refmat.Translation) * 0.5);
-            TemporaryGraphic tempGraphic = this._graphicControl.TemporaryGraphics.DrawText(refmat.Translation, text);
-            tempGraphic.Topmost = true;
-            this._listTempGraphics.Add(tempGraphic);
+            refmat.Translate((flangeMatrix.Translation - refmat.Translation) * 0.5);
+            TemporaryGraphic label = this._graphicControl.TemporaryGraphics.DrawText(refmat.Translation, text);
+            label.Topmost = true;
+            this._listTempGraphics.Add(label);
         }
 
         private bool OnlineGetArmPlaneInfo(
@@ -229,35 +228,34 @@ namespace ValleTia.OnlineMonitor
             Matrix4 joint2;
             if (!MechanismHelper.GetJointTransform(info.Mechanism, 1, true, out joint1) || !MechanismHelper.GetJointTransform(info.Mechanism, 2, true, out joint2))
                 return false;
-            Vector3 translation1 = (globalMatrix * joint1).Translation;
-            Vector3 translation2 = info.Mechanism.GetFlanges()[0].GlobalMatrix.Translation;
+            Vector3 jointPosition = (globalMatrix * joint1).Translation;
+            Vector3 flangePosition = info.Mechanism.GetFlanges()[0].GlobalMatrix.Translation;
             // Plane length is the distance from joint 2's origin to the first flange.
-            length = (translation2 - translation1).Length();
-            int index = 1;
-            Vector3 v3_1 = translation1;
+            length = (flangePosition - jointPosition).Length();
+            Vector3 auxPoint = jointPosition;
             // The auxiliary point is moved 0.1 along Y, in the direction set by the sign of the
             // second rigid body value, to fix which side the reference plane faces.
-            if ((double)info.Mechanism.GetKinematicsData().RigidBody[1] < 0.0)
-                v3_1[index] += 0.1;
+            if (info.Mechanism.GetKinematicsData().RigidBody[1] < 0.0)
+                auxPoint[1] += 0.1;
             else
-                v3_1[index] -= 0.1;
-            Vector3 v3_2 = translation2 - translation1;
-            v3_2.Normalize();
-            Vector3 vector3_1 = v3_1 - translation1;
+                auxPoint[1] -= 0.1;
+            Vector3 xAxis = flangePosition - jointPosition;
+            xAxis.Normalize();
+            Vector3 auxDirection = auxPoint - jointPosition;
             // The cross products build an orthonormal frame whose X axis runs from joint 2 toward
             // the flange.
-            Vector3 vector3_2 = vector3_1.Cross(v3_2);
-            vector3_2.Normalize();
-            vector3_1 = v3_2.Cross(vector3_2);
-            Matrix4 matrix1 = new Matrix4(v3_2, vector3_2, vector3_1, translation1);
-            Matrix4 matrix4_1 = Matrix4.Identity;
+            Vector3 yAxis = auxDirection.Cross(xAxis);
+            yAxis.Normalize();
+            Vector3 zAxis = xAxis.Cross(yAxis);
+            Matrix4 frame = new Matrix4(xAxis, yAxis, zAxis, jointPosition);
+            Matrix4 refRotation = Matrix4.Identity;
             // The reference plane is the frame turned 90 degrees about its X axis; the arm plane
             // turns it further by the arm angle.
-            matrix4_1.Rotate(Vector3.XVector, Globals.DegToRad(90.0));
-            refmat = matrix1 * matrix4_1;
-            Matrix4 matrix4_2 = Matrix4.Identity;
-            matrix4_2.Rotate(Vector3.XVector, armangle);
-            armmat = refmat * matrix4_2;
+            refRotation.Rotate(Vector3.XVector, Globals.DegToRad(90.0));
+            refmat = frame * refRotation;
+            Matrix4 armRotation = Matrix4.Identity;
+            armRotation.Rotate(Vector3.XVector, armangle);
+            armmat = refmat * armRotation;
             return true;
         }
     }
