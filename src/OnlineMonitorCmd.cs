@@ -62,7 +62,7 @@ namespace ValleTia.OnlineMonitor
                 wnd.Control = monitorCtrl;
                 // The window is registered with the controller before initialization, so it can be
                 // found and activated again while initialization is still running.
-                ControllerWindowManager.AddControllerWindow(wnd, sel.Root, ((CommandBarControl)CommandBarButton.FromID("OnlineMonitor")).Caption);
+                ControllerWindowManager.AddControllerWindow(wnd, sel.Root, CommandBarButton.FromID("OnlineMonitor").Caption);
 
                 // Initialization runs after the window is shown, so the window appears before data
                 // has arrived.

@@ -127,7 +127,6 @@ namespace ValleTia.OnlineMonitor
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            Station station = Station.ActiveStation;
             this._stn = new Station(false);
             _graphicControl.RootObject = _stn;
         }
@@ -523,9 +522,9 @@ namespace ValleTia.OnlineMonitor
             {
                 await RefreshAsync();
             }
-            catch (Exception ap)
+            catch (Exception ex)
             {
-                ApplicationLogger.LogException(ap);
+                ApplicationLogger.LogException(ex);
             }
         }
 
@@ -749,22 +748,22 @@ namespace ValleTia.OnlineMonitor
                         mi.UpdateMechanismTool(tooldata);
                         Matrix4 toolMatrix = RapidExpressionHelper.ToolDataDeclToMatrix(tooldata);
 
-                        var toolData = await Helper.GetToolMatrix(_conn, mi.Name, toolMatrix);
-                        if (toolData != null)
-                            mi.Tool = _graphicControl.TemporaryGraphics.DrawCone((Matrix4)toolData, 0.01, toolMatrix.Translation.Length(), System.Drawing.Color.Azure);
+                        var toolPose = await Helper.GetToolMatrix(_conn, mi.Name, toolMatrix);
+                        if (toolPose != null)
+                            mi.Tool = _graphicControl.TemporaryGraphics.DrawCone((Matrix4)toolPose, 0.01, toolMatrix.Translation.Length(), System.Drawing.Color.Azure);
                     }
                 }
                 else if (mi.Tool != null)
                 {
                     Matrix4 toolMatrix = RapidExpressionHelper.ToolDataDeclToMatrix(tooldata);
-                    var toolData = await Helper.GetToolMatrix(_conn, mi.Name, toolMatrix);
-                    if (toolData != null)
-                        mi.Tool.Matrix = (Matrix4)toolData;
+                    var toolPose = await Helper.GetToolMatrix(_conn, mi.Name, toolMatrix);
+                    if (toolPose != null)
+                        mi.Tool.Matrix = (Matrix4)toolPose;
                 }
             }
-            catch (Exception ap)
+            catch (Exception ex)
             {
-                ApplicationLogger.LogException(ap);
+                ApplicationLogger.LogException(ex);
             }
         }
 
