@@ -63,8 +63,7 @@ namespace ValleTia.OnlineMonitor
 
         protected static async Task<double> GetDoubleAttribute(RobControllerConnection conn, string cfgDomain, string type, string instance, string attrib)
         {
-            double value = await conn.Configuration.TryGetAttributeValue(cfgDomain, type, instance, attrib, -1D);
-            return value;
+            return await conn.Configuration.TryGetAttributeValue(cfgDomain, type, instance, attrib, -1D);
         }
         protected static async Task<string> GetStringAttribute(RobControllerConnection conn, string cfgDomain, string type, string instance, string attrib)
         {

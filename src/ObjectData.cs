@@ -207,7 +207,7 @@ namespace ValleTia.OnlineMonitor
           {
             // The component is resolved from its guid lazily, and only while the active project is
             // a station. Until then the getter returns null and each call retries the lookup.
-            this._component = ((Station)Station.ActiveStation).GetObjectFromUniqueId(unid) as GraphicComponent;
+            this._component = Station.ActiveStation.GetObjectFromUniqueId(unid) as GraphicComponent;
           }
         }
 
@@ -358,24 +358,22 @@ namespace ValleTia.OnlineMonitor
               hullFace.Material = new Material(Color.White);
 
               // solid mesh
-              int iVertexIndex = 0;
               foreach (XmlElement vertex in el.SelectNodes("ns:Vertex", nsm))
               {
                 hullFace.Vertices.Add(new Vector3(Helper.ParseDoubleArray(vertex.GetAttribute("position"), 1)));
-                iVertexIndex++;
               }
 
               foreach (XmlElement face in el.SelectNodes("ns:Face", nsm))
               {
-                string checkEntirePart = face.GetAttribute("vertices");
-                if (checkEntirePart != null)
+                string vertexIndices = face.GetAttribute("vertices");
+                if (vertexIndices != null)
                 {
-                  string[] tok = checkEntirePart.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                  foreach (string indexSti in tok)
+                  string[] tok = vertexIndices.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                  foreach (string index in tok)
                   {
                     // The indices refer to positions in this hull's own vertex list, counted from
                     // 0 in document order.
-                    hullFace.WireIndices.Add(int.Parse(indexSti));
+                    hullFace.WireIndices.Add(int.Parse(index));
                   }
 
                   // Each face's vertex list is closed with -1 as a separator in WireIndices. For
@@ -863,14 +861,14 @@ namespace ValleTia.OnlineMonitor
         Attachment attach = containingStn.Attachments.FirstOrDefault(a => a.AttachmentChild == component);
         if (attach != null)
         {
-          Matrix4 pOffset;
+          Matrix4 parentOffset;
 
           // the parent could also have got some infos from closed KC or such...
           GraphicComponent componentParent = attach.AttachmentParent as GraphicComponent;
           // Recurses up the attachment chain. A component counts as attached only if something
           // above it resolves to a mechanical unit, and the unit and frame found there are passed
           // down unchanged.
-          if (GetDefaultAttachment(componentParent, out mechUnit, out frame, out pOffset))
+          if (GetDefaultAttachment(componentParent, out mechUnit, out frame, out parentOffset))
           {
             Matrix4 linkFrame;
             // If the parent is a mechanism link, the offset is rebuilt from the inverted link
@@ -885,7 +883,7 @@ namespace ValleTia.OnlineMonitor
             {
               // Otherwise offsets accumulate along the chain: the parent's offset comes first,
               // then this attachment's offset.
-              offset = pOffset * attach.Offset;
+              offset = parentOffset * attach.Offset;
             }
 
             return true;

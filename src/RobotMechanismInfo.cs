@@ -49,7 +49,7 @@ namespace ValleTia.OnlineMonitor
                 }));
 
                 // The movement status signal is not tied to a joint, so it uses index -1.
-                res.Add(new RobInfoStreamMocSignal(Name, RobInfoStreamMocSignalType.RobotMovementStatus, -1, 1));
+                res.Add(new RobInfoStreamMocSignal(Name, RobInfoStreamMocSignalType.RobotMovementStatus, -1, jointStreamInterval));
 
                 return res;
             }
@@ -242,15 +242,15 @@ namespace ValleTia.OnlineMonitor
 
         static async Task<string> GetRobotType(RobControllerConnection conn, string mu)
         {
-            string mu_type1 = "ROBOT";
-            string mu_type2 = "use_robot_type";
+            string cfgType = "ROBOT";
+            string typeAttribute = "use_robot_type";
             if (await conn.Motion.GetMechUnitType(mu) == RobMechUnitType.Single)
             {
-                mu_type1 = "SINGLE";
-                mu_type2 = "use_single_type";
+                cfgType = "SINGLE";
+                typeAttribute = "use_single_type";
             }
 
-            var type = await GetStringAttribute(conn, "MOC", mu_type1, mu, mu_type2);
+            var type = await GetStringAttribute(conn, "MOC", cfgType, mu, typeAttribute);
             // For a 14000-type unit, the arm side comes from the configured type name. A name
             // starting with "ROB_R" maps to the right variant, and any other name maps to the left
             // variant.
@@ -266,8 +266,7 @@ namespace ValleTia.OnlineMonitor
             {
                 // For painter units the type is replaced by the high part of the PID serial
                 // number, which is then looked up in the library map.
-                var variant = await GetStringAttribute(conn, "MOC", "ROBOT_SERIAL_NUMBER", "PID", "robot_serial_number_high_part");
-                type = variant;
+                type = await GetStringAttribute(conn, "MOC", "ROBOT_SERIAL_NUMBER", "PID", "robot_serial_number_high_part");
             }
 
             return StripPrefix(type);
@@ -309,23 +308,23 @@ namespace ValleTia.OnlineMonitor
 
             if (mechUnitNameNodes.Count > 0)
             {
-                string fileInzipContainig = mechUnitNameNodes[0].Attributes["library"].Value;
+                string libraryFile = mechUnitNameNodes[0].Attributes["library"].Value;
                 // A library value containing "*" is treated as a file pattern. Any directory part
                 // is split off and resolved under the library directory, and only the file part is
                 // used as the search pattern.
-                if (fileInzipContainig.Contains("*"))
+                if (libraryFile.Contains("*"))
                 {
                     //if subdirectory contained in Library value    
                     string dirPath = AppConfiguration.ABBLibraryDirectory;
-                    int indexOfSlash = fileInzipContainig.LastIndexOf(Path.DirectorySeparatorChar);
+                    int indexOfSlash = libraryFile.LastIndexOf(Path.DirectorySeparatorChar);
                     if (indexOfSlash != -1)
                     {
-                        dirPath = Path.Combine(dirPath, fileInzipContainig.Substring(0, indexOfSlash));
-                        fileInzipContainig = fileInzipContainig.Substring(indexOfSlash + 1);
+                        dirPath = Path.Combine(dirPath, libraryFile.Substring(0, indexOfSlash));
+                        libraryFile = libraryFile.Substring(indexOfSlash + 1);
                     }
                     if (Directory.Exists(dirPath))
                     {
-                        var fileList = new List<string>(Directory.GetFiles(dirPath, fileInzipContainig));
+                        var fileList = new List<string>(Directory.GetFiles(dirPath, libraryFile));
                         if (fileList.Count > 0)
                         {
                             // After an ordinal-culture sort, the last match is picked, so among
@@ -333,21 +332,21 @@ namespace ValleTia.OnlineMonitor
                             // match, or a missing directory, gives an empty path, and the caller
                             // then returns null.
                             fileList.Sort();
-                            fileInzipContainig = fileList[fileList.Count - 1];
+                            libraryFile = fileList[fileList.Count - 1];
                         }
                         else
-                            fileInzipContainig = string.Empty;
+                            libraryFile = string.Empty;
                     }
                     else
-                        fileInzipContainig = string.Empty;
+                        libraryFile = string.Empty;
 
-                    filepath = fileInzipContainig;
+                    filepath = libraryFile;
                 }
                 else
                 {
                     // A value without a wildcard is combined with the library directory unchecked,
                     // so a missing file only shows up when the library is loaded.
-                    filepath = Path.Combine(AppConfiguration.ABBLibraryDirectory, fileInzipContainig);
+                    filepath = Path.Combine(AppConfiguration.ABBLibraryDirectory, libraryFile);
                 }
             }
 
@@ -361,7 +360,7 @@ namespace ValleTia.OnlineMonitor
             var graphicComponentLibrary = GraphicComponentLibrary.Load(filepath, true, null, false);
             var g = graphicComponentLibrary.RootComponent.CopyInstance();
             stn.GraphicComponents.Add(g);
-            return g as ABB.Robotics.RobotStudio.Stations.Mechanism;
+            return g as Mechanism;
         }
 
         void PositionMechanism()

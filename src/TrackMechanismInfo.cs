@@ -205,23 +205,23 @@ namespace ValleTia.OnlineMonitor
         void DrawTrack(GraphicControl gfx, ABB.Robotics.Math.Matrix4 baseFrame, double upperJointBound, double lowerJointBound, double width, double height)
         {
             // The rail is drawn below the carrier by subtracting CarrierHeight from its height.
-            double ph = height - CarrierHeight;
+            double railHeight = height - CarrierHeight;
             ABB.Robotics.Math.Matrix4 mat = baseFrame;
             // The rail starts at the lower joint bound and runs along x for upper minus lower.
             ABB.Robotics.Math.Vector3 offset = baseFrame.Translation + baseFrame.MultiplyVector(new ABB.Robotics.Math.Vector3(lowerJointBound, 0, 0));
             mat.Translation = offset - baseFrame.MultiplyVector(new ABB.Robotics.Math.Vector3(0, width / 2, height));
-            this.trackGraphic = gfx.TemporaryGraphics.DrawBox(mat, new ABB.Robotics.Math.Vector3(upperJointBound - lowerJointBound, width, ph), Color.Gray);
+            this.trackGraphic = gfx.TemporaryGraphics.DrawBox(mat, new ABB.Robotics.Math.Vector3(upperJointBound - lowerJointBound, width, railHeight), Color.Gray);
             this.carrierGraphic = gfx.TemporaryGraphics.DrawBox(baseFrame, new ABB.Robotics.Math.Vector3(CarrierSize, CarrierSize, CarrierHeight), Color.DarkOrange);
             UpdateCarrier();
             // Add buffer pads to indicate joint scale
             mat = baseFrame;
             // The first pad sits just before the lower bound, half a carrier long.
             mat.Translation = offset - baseFrame.MultiplyVector(new ABB.Robotics.Math.Vector3(CarrierSize / 2, width / 2, height));
-            this.bufferZone1Graphic = gfx.TemporaryGraphics.DrawBox(mat, new ABB.Robotics.Math.Vector3(CarrierSize / 2, width, ph), Color.Black);
+            this.bufferZone1Graphic = gfx.TemporaryGraphics.DrawBox(mat, new ABB.Robotics.Math.Vector3(CarrierSize / 2, width, railHeight), Color.Black);
             mat = baseFrame;
             // The second pad starts at the upper bound.
             mat.Translation = offset + baseFrame.MultiplyVector(new ABB.Robotics.Math.Vector3(upperJointBound - lowerJointBound, -width / 2, -height));
-            this.bufferZone2Graphic = gfx.TemporaryGraphics.DrawBox(mat, new ABB.Robotics.Math.Vector3(CarrierSize / 2, width, ph), Color.Black);
+            this.bufferZone2Graphic = gfx.TemporaryGraphics.DrawBox(mat, new ABB.Robotics.Math.Vector3(CarrierSize / 2, width, railHeight), Color.Black);
         }
     }
 }

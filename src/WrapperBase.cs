@@ -219,8 +219,7 @@ namespace ValleTia.OnlineMonitor
                 }
                 string task = await conn.Motion.GetTask(mechUnit);
                 string toolPath = "/RAPID/" + task + "/" + tool;
-                string toolData = await conn.RobData.TryGetValue(toolPath);
-                return toolData;
+                return await conn.RobData.TryGetValue(toolPath);
             }
             catch
             {
@@ -236,13 +235,13 @@ namespace ValleTia.OnlineMonitor
         internal static async System.Threading.Tasks.Task<ABB.Robotics.Math.Matrix4?> GetToolMatrix(RobotStudio.Services.RobApi.RobControllerConnection conn, string mu, ABB.Robotics.Math.Matrix4 tcp)
         {
             RobotStudio.Services.RobApi.RobCartesian mt = await conn.Motion.GetCartesianPosition(mu, string.Empty, string.Empty, RobotStudio.Services.RobApi.RobCoordSystem.CCS_GLOBAL, false); // must be in World coordinates
-            ABB.Robotics.Math.Matrix4 tcp1 = Helper.GetMatrix(mt);
+            ABB.Robotics.Math.Matrix4 currentTcp = Helper.GetMatrix(mt);
             // InvertRigid works on the local copy, so the caller's tcp is left unchanged.
             tcp.InvertRigid();
             // The current TCP is multiplied by the inverse tool frame to get the wrist or flange
             // pose.
-            ABB.Robotics.Math.Matrix4 wp = tcp1 * tcp;
-            ABB.Robotics.Math.Vector3 z = tcp1.Translation - wp.Translation;
+            ABB.Robotics.Math.Matrix4 wp = currentTcp * tcp;
+            ABB.Robotics.Math.Vector3 z = currentTcp.Translation - wp.Translation;
             // If the TCP coincides with the flange, no tool direction exists and null is returned.
             if (z.SquareLength() == 0)
                 return null;
@@ -280,7 +279,7 @@ namespace ValleTia.OnlineMonitor
             }
             y.Normalize();
             ABB.Robotics.Math.Vector3 x = y.Cross(z);
-            return new ABB.Robotics.Math.Matrix4(x, y, z, mech.GetFlanges()[0].GlobalMatrix.Translation);
+            return new ABB.Robotics.Math.Matrix4(x, y, z, wp.Translation);
         }
     }
 }
