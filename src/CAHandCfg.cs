@@ -98,11 +98,11 @@ namespace ValleTia.OnlineMonitor
                   new XElement(_ns + "Offset", new XAttribute("quat", "0.707107 0 0.707107 0"))));
               objects.Add(obj);
               var hullDoc = new XDocument(
-                new XElement(_ns2 + "CollisionModel",
-                  new XAttribute("xmlns", _ns2.NamespaceName),
+                new XElement(_modelNs + "CollisionModel",
+                  new XAttribute("xmlns", _modelNs.NamespaceName),
                   new XAttribute("version", "1.0")
                 ));
-              var hull = new XElement(_ns2 + "ConvexHull");
+              var hull = new XElement(_modelNs + "ConvexHull");
               // The offset and size are stored as XML comments because Init reads them back from
               // here. The vertices alone cannot restore the inputs once the tip is cut. Keep the
               // "offset:" and "size:" prefixes and invariant formatting in step with the parser in
@@ -254,9 +254,9 @@ namespace ValleTia.OnlineMonitor
             {
               hand.includeFingers = true;
               var file = obj.Element(_ns + "Geometry").Attribute("file").Value;
-              var text2 = await _conn.FileTransfer.GetText(_caModelsDir + "/" + file);
-              XDocument modelDoc = XDocument.Parse(text2);
-              var hull = modelDoc.Root.Element(_ns2 + "ConvexHull");
+              var modelText = await _conn.FileTransfer.GetText(_caModelsDir + "/" + file);
+              XDocument modelDoc = XDocument.Parse(modelText);
+              var hull = modelDoc.Root.Element(_modelNs + "ConvexHull");
               if (hull != null)
               {
                 var offsCom = hull.Nodes().OfType<XComment>().FirstOrDefault(c => c.Value.Contains("offset:"));
@@ -409,14 +409,14 @@ namespace ValleTia.OnlineMonitor
     {
       // Coordinates are written with six decimals in invariant culture, so the decimal separator
       // is always '.'.
-      hull.Add(new XElement(_ns2 + "Vertex", 
+      hull.Add(new XElement(_modelNs + "Vertex", 
               new XAttribute("position", string.Format(CultureInfo.InvariantCulture, "{0:F6} {1:F6} {2:F6}", v.x, v.y, v.z)),
               new XAttribute("neighbors", neighbors)));
     }
 
     private void AddFace(XElement hull, int[] vertices)
     {
-      hull.Add(new XElement(_ns2 + "Face", new XAttribute("vertices", string.Join(" ", vertices))));
+      hull.Add(new XElement(_modelNs + "Face", new XAttribute("vertices", string.Join(" ", vertices))));
     }
 
     /// <summary>
@@ -483,11 +483,10 @@ namespace ValleTia.OnlineMonitor
       if (radioButtonDefault.Checked)
       {
         // Set default values in gui
-        var temp = new HandData();
-        positionControl1.Value = temp.fingerOffset;
-        numericTextBoxL.Value = temp.fingerBox.x;
-        numericTextBoxW.Value = temp.fingerBox.y;
-        numericTextBoxH.Value = temp.fingerBox.z;
+        positionControl1.Value = _defaultFingerOffset;
+        numericTextBoxL.Value = _defaultFingerBox.x;
+        numericTextBoxW.Value = _defaultFingerBox.y;
+        numericTextBoxH.Value = _defaultFingerBox.z;
       }
       timer1.Start();
     }
@@ -556,7 +555,7 @@ namespace ValleTia.OnlineMonitor
     }
 
     private XNamespace _ns = "urn:abb-robotics-collisionavoidance";
-    private XNamespace _ns2 = "urn:abb-robotics-collisionmodel";
+    private XNamespace _modelNs = "urn:abb-robotics-collisionmodel";
 
     private static readonly Vector3 _defaultFingerOffset = new Vector3(-0.036, -0.01, 0.091);
     private static readonly Vector3 _defaultFingerBox = new Vector3(0.072, 0.02, 0.045);

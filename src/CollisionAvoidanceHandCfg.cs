@@ -73,10 +73,10 @@ namespace ValleTia.OnlineMonitor
                 return false;
             if (!this._yumiSystems.Contains(sel.SystemId))
                 return false;
-            RobRetained mechRetained = conn.GetRetained();
+            RobRetained retained = conn.GetRetained();
             // Under single-client mastership the command requires manual mode with motors off;
             // either auto mode or motors on disables it with a reason shown.
-            if (conn.Mastership.Policy == RobMastershipPolicy.SingleClient && (mechRetained.State.OperatingMode == RobControllerOperatingMode.Auto || mechRetained.State.ControllerState == RobControllerState.MotorsOn))
+            if (conn.Mastership.Policy == RobMastershipPolicy.SingleClient && (retained.State.OperatingMode == RobControllerOperatingMode.Auto || retained.State.ControllerState == RobControllerState.MotorsOn))
             {
                 disabledReason = Resource.MsgRequiresManualMotorsOff;
                 return false;
@@ -91,18 +91,18 @@ namespace ValleTia.OnlineMonitor
         private async Task<bool> IsYumi(ControllerObjectReference ctrl)
         {
             RobRetainedCfgDomain mocDomain = await ControllerManagerInternal.GetRobControllerConnection(ctrl).GetRetained().GetCfgDomain("MOC");
-            RobRetainedCfgType type1 = mocDomain.Types["MECHANICAL_UNIT"];
-            RobRetainedCfgType type2 = mocDomain.Types["ROBOT"];
-            foreach (RobRetainedCfgInstance mechUnitInstance in type1.Instances)
+            RobRetainedCfgType mechUnitType = mocDomain.Types["MECHANICAL_UNIT"];
+            RobRetainedCfgType robotType = mocDomain.Types["ROBOT"];
+            foreach (RobRetainedCfgInstance mechUnitInstance in mechUnitType.Instances)
             {
                 string useRobotInstance = mechUnitInstance.GetValue("use_robot");
                 if (!string.IsNullOrEmpty(useRobotInstance))
                 {
                     // A use_robot name with no matching ROBOT instance is tolerated through the
                     // null-conditional below.
-                    RobRetainedCfgInstance robotInstance = type2.Instances[useRobotInstance];
-                    string useMorIdInstance = robotInstance?.GetValue("use_robot_type");
-                    if (useMorIdInstance != null && useMorIdInstance.Contains("_14000_"))
+                    RobRetainedCfgInstance robotInstance = robotType.Instances[useRobotInstance];
+                    string useRobotType = robotInstance?.GetValue("use_robot_type");
+                    if (useRobotType != null && useRobotType.Contains("_14000_"))
                         return true;
                 }
             }
