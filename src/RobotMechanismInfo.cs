@@ -49,7 +49,7 @@ namespace ValleTia.OnlineMonitor
                 }));
 
                 // The movement status signal is not tied to a joint, so it uses index -1.
-                res.Add(new RobInfoStreamMocSignal(Name, RobInfoStreamMocSignalType.RobotMovementStatus, -1, jointStreamInterval));
+                res.Add(new RobInfoStreamMocSignal(Name, RobInfoStreamMocSignalType.RobotMovementStatus, -1, 1));
 
                 return res;
             }
